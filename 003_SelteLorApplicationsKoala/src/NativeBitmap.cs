@@ -10,7 +10,7 @@ namespace SelteLor.Applications.Koala
 	/// <summary>
 	/// Represents an image with the native colors.
 	/// </summary>
-	public class NativeBitmap : INativeReadableBitmap, INativeWriteableBitmap, IDisposable
+	public class NativeBitmap : INativeReadableBitmap, INativeWriteableBitmap, INativeReadWriteBitmap, IDisposable
 	{
 		#region Fields and Properites
 		#region Instance
@@ -72,17 +72,21 @@ namespace SelteLor.Applications.Koala
 
 			IntPtr imagePtr = captureDevice.GetImage();
 
-			// This Bitmap wraps imagePtr without copying, so the buffer must stay alive until the
-			// bitmap owns its own data.
-			bitmap = new Bitmap(width, height, captureDevice.Stride, PixelFormat.Format24bppRgb, imagePtr);
-			// DirectShow RGB frames are stored bottom-up. Turning 180 degrees and flipping on X
-			// amounts to a vertical flip, which gives top-down rows. RotateFlip also makes the
-			// bitmap take its own copy of the pixels, and freeing imagePtr below depends on that.
-			bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+			// The bitmap owns its pixels. DirectShow RGB frames are stored bottom-up, so picture
+			// row y is copied from device row height - 1 - y, giving top-down rows.
+			bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+			bitmapData = bitmap.LockBits(bitmap.FindRectangle(), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+			unsafe
+			{
+				for (int y = 0; y < height; y++)
+				{
+					Buffer.MemoryCopy((byte*)imagePtr + ((height - 1 - y) * captureDevice.Stride), (byte*)bitmapData.Scan0 + (y * bitmapData.Stride), bitmapData.Stride, captureDevice.Stride);
+				}
+			}
+			bitmap.UnlockBits(bitmapData);
 			bitmapData = bitmap.LockBits(bitmap.FindRectangle(), lockMode, PixelFormat.Format24bppRgb);
 
-			// The device buffer is freed only after the rotate and lock, since before that the
-			// bitmap still points into it.
+			// The device buffer is no longer needed once its rows are copied.
 			if (imagePtr != IntPtr.Zero)
 			{
 				System.Runtime.InteropServices.Marshal.FreeCoTaskMem(imagePtr);
