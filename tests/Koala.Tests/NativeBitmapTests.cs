@@ -1,0 +1,32 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using Xunit;
+
+namespace SelteLor.Applications.Koala.Tests
+{
+    public class NativeBitmapTests
+    {
+        [Fact]
+        public void ReadsWritesAndReplacesPixels()
+        {
+            using (var image = new Bitmap(4, 3, PixelFormat.Format24bppRgb))
+            {
+                image.SetPixel(1, 2, Color.FromArgb(10, 20, 30));
+                using (var nativeBitmap = new NativeBitmap(image, ImageLockMode.ReadWrite))
+                {
+                    INativeReadWriteBitmap bitmap = nativeBitmap;
+                    Assert.Equal(new NativeColor(10, 20, 30), bitmap.GetPixel(new Point(1, 2)));
+                    Assert.Equal(10, bitmap.GetRed(1, 2));
+                    Assert.Equal(20, bitmap.GetGreen(1, 2));
+                    Assert.Equal(30, bitmap.GetBlue(1, 2));
+
+                    bitmap.SetPixel(1, 2, null, 99, null);
+                    Assert.Equal(new NativeColor(10, 99, 30), bitmap.GetPixel(1, 2));
+
+                    Assert.Equal(new NativeColor(10, 99, 30), bitmap.ReplacePixel(new Point(1, 2), new NativeColor(1, 2, 3)));
+                    Assert.Equal(new NativeColor(1, 2, 3), bitmap.GetPixel(1, 2));
+                }
+            }
+        }
+    }
+}
