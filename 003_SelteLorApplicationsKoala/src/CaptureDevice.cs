@@ -178,6 +178,8 @@ namespace SelteLor.Applications.Koala
 			}
 			catch
 			{
+				// No frame is wanted any more, so the callbacks leave the freed memory alone.
+				this.isCaptured = true;
 				Marshal.FreeCoTaskMem(imageDimensionsHandle);
 				throw;
 			}
@@ -226,13 +228,12 @@ namespace SelteLor.Applications.Koala
 				IntPtr buffer;
 				mediaSample.GetPointer(out buffer);
 				mediaSample.GetSize();
-				// The sample may be smaller than stride * height, but the full stride * height
-				// bytes are copied all the same.
+				// The sample may be smaller than stride * height; only its own bytes are copied.
 				if (mediaSample.GetSize() > (stride * height))
 				{
 					throw new Exception("Buffer is wrong size");
 				}
-				MoveMemory(imageDimensionsHandle, buffer, stride * height);
+				MoveMemory(imageDimensionsHandle, buffer, mediaSample.GetSize());
 				pictureReadyEvent.Set();
 			}
 
@@ -251,10 +252,10 @@ namespace SelteLor.Applications.Koala
 			if (!isCaptured)
 			{
 				// The frame is copied only if it fits within the stride * height bytes that
-				// GetImage allocated.
+				// GetImage allocated, and only its own bufferLength bytes are read.
 				if (bufferLength <= (stride * height))
 				{
-					MoveMemory(imageDimensionsHandle, buffer, stride * height);
+					MoveMemory(imageDimensionsHandle, buffer, bufferLength);
 				}
 				else
 				{
@@ -346,9 +347,9 @@ namespace SelteLor.Applications.Koala
 
 			var videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader));
 
-			// Example: width 640 at 24 bits per pixel gives 640 * 3 = 1920 bytes per row. No
-			// padding is added to reach a 4-byte boundary.
-			stride = width * (videoInfoHeader.BmiHeader.BitCount / 8);
+			// Example: width 640 at 24 bits per pixel gives 640 * 3 = 1920 bytes per row. Rows are
+			// padded to a 4-byte boundary, as in every DIB.
+			stride = ((width * (videoInfoHeader.BmiHeader.BitCount / 8)) + 3) & ~3;
 
 			DsUtils.FreeAMMediaType(mediaType);
 			mediaType = null;
@@ -407,6 +408,7 @@ namespace SelteLor.Applications.Koala
 				// The graph is stopped before it is released, so the callbacks stop before the
 				// objects they use go away.
 				mediaControl.Stop();
+				mediaControl = null;
 				this.isRunning = false;
 			}
 
@@ -421,8 +423,8 @@ namespace SelteLor.Applications.Koala
 		#region DLLImports
 
 		/// <summary>
-		/// RtlMoveMemory handles overlapping source and destination; here the length is stride *
-		/// height.
+		/// RtlMoveMemory handles overlapping source and destination; here the length is the
+		/// frame's own size, at most stride * height.
 		/// </summary>
 		[DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
 		private static extern void MoveMemory(IntPtr destination, IntPtr source, [MarshalAs(UnmanagedType.U4)] int length);

@@ -254,11 +254,12 @@ namespace DirectShowLib
 
 		/// <summary>
 		/// Draws each image scaled to the frame size and hands it on as DirectShow's RGB24 layout:
-		/// rows of width * 3 bytes in blue, green, red order, bottom row first.
+		/// rows of width * 3 bytes padded to a multiple of 4, in blue, green, red order, bottom row
+		/// first.
 		/// </summary>
 		private void StreamFrames()
 		{
-			int rowLength = width * 3;
+			int rowLength = ((width * 3) + 3) & ~3;
 			byte[] buffer = new byte[rowLength * height];
 			GCHandle pinned = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 			try
