@@ -103,9 +103,20 @@ namespace SelteLor.Applications.Koala
 		/// </summary>
 		public void Display(PictureBox pictureBox)
 		{
-			// A clone is handed to the control, so it keeps a working image after this wrapper is
-			// disposed. InvokeIfRequired moves the assignment onto the UI thread.
-			pictureBox.InvokeIfRequired(c => c.Image = (Image)bitmap.Clone());
+			// A copy of the locked pixels is handed to the control, since a bitmap with locked bits
+			// cannot be cloned; the copy keeps a working image after this wrapper is disposed.
+			// InvokeIfRequired moves the assignment onto the UI thread.
+			pictureBox.InvokeIfRequired(c =>
+			{
+				var image = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+				BitmapData imageData = image.LockBits(image.FindRectangle(), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+				unsafe
+				{
+					Buffer.MemoryCopy((void*)bitmapData.Scan0, (void*)imageData.Scan0, imageData.Stride * height, bitmapData.Stride * height);
+				}
+				image.UnlockBits(imageData);
+				c.Image = image;
+			});
 		}
 
 		/// <summary>

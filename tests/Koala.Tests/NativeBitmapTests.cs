@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SelteLor.Applications.Koala.Tests
@@ -25,6 +26,13 @@ namespace SelteLor.Applications.Koala.Tests
 
                     Assert.Equal(new NativeColor(10, 99, 30), bitmap.ReplacePixel(new Point(1, 2), new NativeColor(1, 2, 3)));
                     Assert.Equal(new NativeColor(1, 2, 3), bitmap.GetPixel(1, 2));
+
+                    // The window shows the frame as it stands, edits included, while its bits are locked.
+                    using (var pictureBox = new PictureBox())
+                    {
+                        nativeBitmap.Display(pictureBox);
+                        Assert.Equal(Color.FromArgb(1, 2, 3), ((Bitmap)pictureBox.Image).GetPixel(1, 2));
+                    }
                 }
             }
         }
