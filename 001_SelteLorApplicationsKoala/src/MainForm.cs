@@ -214,7 +214,7 @@ namespace SelteLor.Applications.Koala
                 statusBar.InvokeIfRequired(__ =>
                 {
                     statusPerformance.Text = string.Format("{0} ms · x̄ {1} ms", e.ElapsedMilliseconds, averageFrameDuration);
-                    statusFrameRate.Text = (1000 / e.ElapsedMilliseconds) + " FPS";
+                    statusFrameRate.Text = (1000 / Math.Max(1, e.ElapsedMilliseconds)) + " FPS";
                 });
             };
 
@@ -231,7 +231,7 @@ namespace SelteLor.Applications.Koala
                 ChangeStatus("Last detection had matches on {0} beams.", e.CountMatches);
             };
 
-            detector.Start();
+            detector.Start().ContinueWith(task => ChangeCentralStatus(task.Exception.InnerException.Message), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void ChangeCentralStatus(string status)

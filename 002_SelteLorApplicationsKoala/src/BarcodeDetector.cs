@@ -37,12 +37,12 @@ namespace SelteLor.Applications.Koala
 
         /// <summary>
         /// Runs capture and decoding on a background task; the events are raised on that thread,
-        /// not on the UI thread.
+        /// not on the UI thread. The returned task holds any error that ends the detection.
         /// </summary>
-        public void Start()
+        public Task Start()
         {
             CancellationToken token = this.backgroundTaskCancellation.Token;
-            Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 List<HorizontalBeam> horizontalBeams = LoadHorizontalBeams().ToList();
                 using (CaptureDevice captureDevice = new CaptureDevice(0, 50, imageWidth, imageHeight))

@@ -30,5 +30,25 @@ namespace SelteLor.Applications.Koala.Tests
                 form.Close();
             }
         }
+
+        [Fact]
+        public void ShowsWhyTheWebcamCannotBeUsed()
+        {
+            Environment.SetEnvironmentVariable("DIRECTSHOW_FRAMES", null);
+            using (var form = new MainForm())
+            {
+                form.Show();
+                Control labelStatus = form.Controls["labelStatus"];
+                DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+                while (labelStatus.Text == "Connecting to the webcam..." && DateTime.UtcNow < deadline)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+
+                Assert.Equal(new DeviceNotFoundException().Message, labelStatus.Text);
+                form.Close();
+            }
+        }
     }
 }
