@@ -29,7 +29,7 @@ namespace SelteLor.Applications.Koala
                 && bars.All(c => c <= 4 && c >= 1)
                 && bars.Take(3).All(c => c == 1)
                 && bars.Skip(56).All(c => c == 1)
-                && bars.Skip(27).Take(4).All(c => c == 1)
+                && bars.Skip(27).Take(5).All(c => c == 1)
                 && Enumerable.Range(0, 6).All(offset => IsValidR(bars.Skip(offset * 4 + 32).Take(4).ToArray())))
             {
                 // Left digits start after the 3-bar start guard; right digits start at 32, after
