@@ -6,9 +6,9 @@ namespace SelteLor.Applications.Koala
 {
     public class EAN13Code
     {
-        private static readonly Dictionary<char, int[]> ƒG = InitializeƒG();
-        private static readonly Dictionary<char, int[]> ƒL = InitializeƒL();
-        private static readonly Dictionary<char, int[]> ƒR = InitializeƒR();
+        private static readonly Dictionary<char, int[]> EncodingG = InitializeEncodingG();
+        private static readonly Dictionary<char, int[]> EncodingL = InitializeEncodingL();
+        private static readonly Dictionary<char, int[]> EncodingR = InitializeEncodingR();
 
         private static readonly Dictionary<int, char> ReversedG = InitializeReversedG();
         private static readonly Dictionary<int, char> ReversedL = InitializeReversedL();
@@ -49,14 +49,14 @@ namespace SelteLor.Applications.Koala
                         valueCharacters.Add(ReversedFirstGroupTypes[ReduceFirstGroupTypesRepresentation(firstGroupTypes)]);
                         valueCharacters.AddRange(parts.Select(c => ReversedLG[c]));
                         valueCharacters.AddRange(values.Select(c => ReversedR[c]));
-                        IEnumerable<int> largeValue = valueCharacters.Select(c => int.Parse(c.ToString()));
+                        IEnumerable<int> digits = valueCharacters.Select(c => int.Parse(c.ToString()));
                         // Digits at even positions weigh 1 and those at odd positions weigh 3,
                         // over the first 12 digits only.
-                        int sumOdd = largeValue.Take(12).Select((c, i) => i % 2 == 0 ? c : c * 3).Sum();
+                        int weightedSum = digits.Take(12).Select((c, i) => i % 2 == 0 ? c : c * 3).Sum();
                         // The outer modulo turns a remainder of 0 into check digit 0 instead of
                         // 10; a sum of 87 gives 3.
-                        int tenMinusEvens = (10 - sumOdd % 10) % 10;
-                        if (largeValue.Last() == tenMinusEvens)
+                        int checkDigit = (10 - weightedSum % 10) % 10;
+                        if (digits.Last() == checkDigit)
                         {
                             code = new EAN13Code { Digits = new string(valueCharacters.ToArray()) };
                             return true;
@@ -74,15 +74,15 @@ namespace SelteLor.Applications.Koala
         /// </summary>
         private static bool IsValidLG(int[] value)
         {
-            return ƒL.Any(c => c.Value.SequenceEqual(value)) || ƒG.Any(c => c.Value.SequenceEqual(value));
+            return EncodingL.Any(c => c.Value.SequenceEqual(value)) || EncodingG.Any(c => c.Value.SequenceEqual(value));
         }
 
         private static bool IsValidR(int[] value)
         {
-            return ƒR.Any(c => c.Value.SequenceEqual(value));
+            return EncodingR.Any(c => c.Value.SequenceEqual(value));
         }
 
-        private static Dictionary<char, int[]> InitializeƒG()
+        private static Dictionary<char, int[]> InitializeEncodingG()
         {
             return new Dictionary<char, int[]>
             {
@@ -99,7 +99,7 @@ namespace SelteLor.Applications.Koala
             };
         }
 
-        private static Dictionary<char, int[]> InitializeƒL()
+        private static Dictionary<char, int[]> InitializeEncodingL()
         {
             return new Dictionary<char, int[]>
             {
@@ -120,7 +120,7 @@ namespace SelteLor.Applications.Koala
         /// R patterns share the L widths because the R set is the same bars read with colours
         /// swapped.
         /// </summary>
-        private static Dictionary<char, int[]> InitializeƒR()
+        private static Dictionary<char, int[]> InitializeEncodingR()
         {
             return new Dictionary<char, int[]>
             {
@@ -161,17 +161,17 @@ namespace SelteLor.Applications.Koala
 
         private static Dictionary<int, char> InitializeReversedG()
         {
-            return InitializeReversed(ƒG);
+            return InitializeReversed(EncodingG);
         }
 
         private static Dictionary<int, char> InitializeReversedL()
         {
-            return InitializeReversed(ƒL);
+            return InitializeReversed(EncodingL);
         }
 
         private static Dictionary<int, char> InitializeReversedR()
         {
-            return InitializeReversed(ƒR);
+            return InitializeReversed(EncodingR);
         }
 
         /// <summary>
