@@ -80,7 +80,7 @@ namespace SelteLor.Applications.Koala
 
         private static EAN13Code DetectBarcodeAtBeam(NativeBitmap bitmap, HorizontalBeam beam, bool isPaintingBeam)
         {
-            List<byte> beams = beam.Points.Select(point =>
+            List<byte> blueValues = beam.Points.Select(point =>
             {
                 if (!isPaintingBeam)
                 {
@@ -90,14 +90,14 @@ namespace SelteLor.Applications.Koala
                 {
                     // When painting, the blue value is read from the pixel returned by
                     // ReplacePixel.
-                    return bitmap.ReplacePixel(point, (NativeColor)Color.Red).Blue;
+                    return bitmap.ReplacePixel(point, Color.Red).Blue;
                 }
             }).ToList();
             // A midpoint threshold adapts to each beam's lighting; a uniform beam makes every
             // sample dark and yields no usable runs.
-            int threshold = (beams.Min() + beams.Max()) / 2;
+            int threshold = (blueValues.Min() + blueValues.Max()) / 2;
 
-            List<bool> binaryData = beams.Select(c => c > threshold).ToList();
+            List<bool> binaryData = blueValues.Select(c => c > threshold).ToList();
             List<int> windows = ExtractWindows(binaryData).ToList();
             if (windows.Count >= 59)
             {
@@ -155,7 +155,7 @@ namespace SelteLor.Applications.Koala
         {
             bool isShowingImage = ImageContainer != null;
 
-            using (NativeBitmap bitmap = new NativeBitmap(captureDevice, isShowingImage ? (ImageLockMode.ReadWrite | ImageLockMode.WriteOnly) : ImageLockMode.ReadOnly))
+            using (NativeBitmap bitmap = new NativeBitmap(captureDevice, isShowingImage ? ImageLockMode.ReadWrite : ImageLockMode.ReadOnly))
             {
                 // Each frame scans only every fourth beam, rotating, so all 18 beams are covered
                 // every 4 frames.
@@ -169,8 +169,7 @@ namespace SelteLor.Applications.Koala
                 // same instance.
                 if (foundBarcodes.Count > 0 && foundBarcodes.Distinct().Count() == foundBarcodes.Count && BarcodeDetected != null)
                 {
-                    EAN13Code mainBarcode = foundBarcodes.First();
-                    BarcodeDetected(this, new BarcodeDetectedEventArgs(foundBarcodes.Count, mainBarcode));
+                    BarcodeDetected(this, new BarcodeDetectedEventArgs(foundBarcodes.Count, foundBarcodes.First()));
                 }
 
                 if (isShowingImage)

@@ -14,14 +14,10 @@ namespace SelteLor.Applications.Koala
 
         public HorizontalBeam(int width, int y1, int y2)
         {
-            List<Point> points;
-            {
-                int height = y2 - y1;
-                // Integer division truncates; with width 640, y1 120 and y2 200, column 320 lands
-                // on row 160.
-                points = Enumerable.Range(0, width).Select(c => new Point(c, c * height / width + y1)).ToList();
-            }
-            this.points = new ReadOnlyCollection<Point>(points);
+            int height = y2 - y1;
+            // Integer division truncates; with width 640, y1 120 and y2 200, column 320 lands on
+            // row 160.
+            points = new ReadOnlyCollection<Point>(Enumerable.Range(0, width).Select(c => new Point(c, c * height / width + y1)).ToList());
         }
 
         public IEnumerable<Point> Points
