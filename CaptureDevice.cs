@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
-using System.Security;
 using System.Threading;
 using DirectShowLib;
 
@@ -52,7 +50,7 @@ namespace SelteLor.Applications.Koala
 		private volatile bool isCaptured;
 		private bool isRunning;
 
-		private IntPtr imageDimensionsHandle = IntPtr.Zero;
+		private IntPtr imageBuffer = IntPtr.Zero;
 		private int stride;
 
 		/// <summary>
@@ -155,8 +153,8 @@ namespace SelteLor.Applications.Koala
 		/// <returns>A pointer to the memory holding the captured image.</returns>
 		public IntPtr GetImage()
 		{
-			// allocate memory for the data place it in imageDimensionsHandle
-			imageDimensionsHandle = Marshal.AllocCoTaskMem(stride * height);
+			// allocate memory for the data place it in imageBuffer
+			imageBuffer = Marshal.AllocCoTaskMem(stride * height);
 
 			// The caller owns the returned memory and must free it with FreeCoTaskMem, as
 			// NativeBitmap does. If this method fails, it frees the memory itself.
@@ -180,10 +178,10 @@ namespace SelteLor.Applications.Koala
 			{
 				// No frame is wanted any more, so the callbacks leave the freed memory alone.
 				this.isCaptured = true;
-				Marshal.FreeCoTaskMem(imageDimensionsHandle);
+				Marshal.FreeCoTaskMem(imageBuffer);
 				throw;
 			}
-			return imageDimensionsHandle;
+			return imageBuffer;
 		}
 		#endregion
 		#region Public Methods - Interface Overrides
@@ -227,13 +225,12 @@ namespace SelteLor.Applications.Koala
 				this.isCaptured = true;
 				IntPtr buffer;
 				mediaSample.GetPointer(out buffer);
-				mediaSample.GetSize();
 				// The sample may be smaller than stride * height; only its own bytes are copied.
 				if (mediaSample.GetSize() > (stride * height))
 				{
 					throw new Exception("Buffer is wrong size");
 				}
-				MoveMemory(imageDimensionsHandle, buffer, mediaSample.GetSize());
+				MoveMemory(imageBuffer, buffer, mediaSample.GetSize());
 				pictureReadyEvent.Set();
 			}
 
@@ -255,7 +252,7 @@ namespace SelteLor.Applications.Koala
 				// GetImage allocated, and only its own bufferLength bytes are read.
 				if (bufferLength <= (stride * height))
 				{
-					MoveMemory(imageDimensionsHandle, buffer, bufferLength);
+					MoveMemory(imageBuffer, buffer, bufferLength);
 				}
 				else
 				{

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Linq;
 using System.Windows.Forms;
 using SelteLor.CodeBase.WindowsFormsExtensions;
 
@@ -135,7 +134,7 @@ namespace SelteLor.Applications.Koala
 				// Height read or write outside the locked buffer.
 				int pixelLocation = (x * 3) + (y * bitmapData.Stride);
 
-				byte* ptr = (byte*)(void*)bitmapData.Scan0;
+				byte* ptr = (byte*)bitmapData.Scan0;
 				// Memory order is B, G, R, so red sits at +2 and blue at +0.
 				var originalColor = new NativeColor(ptr[pixelLocation + 2], ptr[pixelLocation + 1], ptr[pixelLocation]);
 				ptr[pixelLocation + 2] = newColor.Red;
@@ -170,7 +169,7 @@ namespace SelteLor.Applications.Koala
 			{
 				int pixelLocation = (x * 3) + (y * bitmapData.Stride);
 
-				byte* ptr = (byte*)(void*)bitmapData.Scan0;
+				byte* ptr = (byte*)bitmapData.Scan0;
 				return new NativeColor(ptr[pixelLocation + 2], ptr[pixelLocation + 1], ptr[pixelLocation]);
 			}
 		}
@@ -197,7 +196,7 @@ namespace SelteLor.Applications.Koala
 			{
 				int pixelLocation = (x * 3) + (y * bitmapData.Stride);
 
-				byte* ptr = (byte*)(void*)bitmapData.Scan0;
+				byte* ptr = (byte*)bitmapData.Scan0;
 				return ptr[pixelLocation + 2];
 			}
 		}
@@ -224,7 +223,7 @@ namespace SelteLor.Applications.Koala
 			{
 				int pixelLocation = (x * 3) + (y * bitmapData.Stride);
 
-				byte* ptr = (byte*)(void*)bitmapData.Scan0;
+				byte* ptr = (byte*)bitmapData.Scan0;
 				return ptr[pixelLocation + 1];
 			}
 		}
@@ -252,8 +251,8 @@ namespace SelteLor.Applications.Koala
 			{
 				int pixelLocation = (x * 3) + (y * bitmapData.Stride);
 
-				byte* ptr = (byte*)(void*)bitmapData.Scan0;
-				return *(ptr + (pixelLocation));
+				byte* ptr = (byte*)bitmapData.Scan0;
+				return ptr[pixelLocation];
 			}
 		}
 
@@ -279,7 +278,7 @@ namespace SelteLor.Applications.Koala
 			{
 				int pixelLocation = (x * 3) + (y * bitmapData.Stride);
 
-				byte* ptr = (byte*)(void*)bitmapData.Scan0;
+				byte* ptr = (byte*)bitmapData.Scan0;
 				ptr[pixelLocation + 2] = color.Red;
 				ptr[pixelLocation + 1] = color.Green;
 				ptr[pixelLocation] = color.Blue;
@@ -303,7 +302,7 @@ namespace SelteLor.Applications.Koala
 			{
 				int pixelLocation = (x * 3) + (y * bitmapData.Stride);
 
-				byte* ptr = (byte*)(void*)bitmapData.Scan0;
+				byte* ptr = (byte*)bitmapData.Scan0;
 				if (red != null)
 				{
 					ptr[pixelLocation + 2] = red.Value;
