@@ -1,6 +1,4 @@
 using System.Drawing;
-using System.Windows.Forms;
-using SelteLor.CodeBase.WindowsFormsExtensions;
 
 namespace SelteLor.Applications.Koala
 {

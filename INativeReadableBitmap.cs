@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Linq;
 using System.Diagnostics.Contracts;
 
 namespace SelteLor.Applications.Koala

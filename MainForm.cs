@@ -47,7 +47,6 @@ namespace SelteLor.Applications.Koala
             base.Dispose(disposing);
         }
 
-        [System.CodeDom.Compiler.GeneratedCode("", "")]
         private void InitializeComponent()
         {
             this.statusBar = new System.Windows.Forms.StatusStrip();
