@@ -6,11 +6,11 @@ namespace SelteLor.Applications.Koala
 	public interface INativeWriteableBitmap : INativeBitmap
 	{
 		/// <summary>
-		/// Sets a pixel to a specifid <see cref="NativeColor"/>.
+		/// Sets a pixel to a specified <see cref="NativeColor"/>.
 		/// </summary>
 		/// <param name="x">X location of the pixel to set.</param>
 		/// <param name="y">Y location of the pixel to set.</param>
-		/// <param name="color">The <see cref="NativeColor"/> value to set the pixel too.</param>
+		/// <param name="color">The <see cref="NativeColor"/> value to set the pixel to.</param>
 		void SetPixel(int x, int y, NativeColor color);
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace SelteLor.Applications.Koala
 	/// </summary>
 	public class NativeBitmap : INativeReadableBitmap, INativeWriteableBitmap, INativeReadWriteBitmap, IDisposable
 	{
-		#region Fields and Properites
+		#region Fields and Properties
 		#region Instance
 		#region Readonly Fields
 
@@ -267,11 +267,11 @@ namespace SelteLor.Applications.Koala
 		}
 
 		/// <summary>
-		/// Sets a pixel to a specifid <see cref="NativeColor"/>.
+		/// Sets a pixel to a specified <see cref="NativeColor"/>.
 		/// </summary>
 		/// <param name="x">X location of the pixel to set.</param>
 		/// <param name="y">Y location of the pixel to set.</param>
-		/// <param name="color">The <see cref="NativeColor"/> value to set the pixel too.</param>
+		/// <param name="color">The <see cref="NativeColor"/> value to set the pixel to.</param>
 		public void SetPixel(int x, int y, NativeColor color)
 		{
 			unsafe
